@@ -2,8 +2,10 @@ using System;
 using System.IO;
 using System.Text;
 using System.Collections;
+using System.Collections.Generic;
 using System.Windows.Forms;
 using iTextSharp.text.pdf;
+using System.util;
 
 
 namespace PDFBookMarkPort
@@ -272,7 +274,7 @@ namespace PDFBookMarkPort
                 return;
 
             PdfReader pr		= new PdfReader( this._SourcePdfBox.Text );
-            ArrayList bookmark	= SimpleBookmark.GetBookmark( pr );
+            IList<INullValueDictionary<string, object>> bookmark	= SimpleBookmark.GetBookmark( pr );
 
 			if( bookmark == null || bookmark.Count == 0 )
 			{
@@ -282,7 +284,7 @@ namespace PDFBookMarkPort
 
 			using( TextWriter tw = new StreamWriter( this._SaveBookmarkBox.FileName, false, Encoding.UTF8 ) )
 			{
-				SimpleBookmark.ExportToXML( bookmark, tw, "utf-8", false );
+				SimpleBookmark.ExportToXml( bookmark, tw, "utf-8", false );
 			}
 
             if( this._BookmarkBox.Text.Length == 0 )
@@ -316,7 +318,7 @@ namespace PDFBookMarkPort
                     PdfStamper ps = new PdfStamper( new PdfReader( this._SourcePdfBox.Text ), stream );
                     using( TextReader tr = new StreamReader( this._BookmarkBox.Text ) as TextReader )
                     {
-                        ArrayList bookmark = SimpleBookmark.ImportFromXML( tr );
+                        IList<INullValueDictionary<string, object>> bookmark = SimpleBookmark.ImportFromXml( tr );
                         ps.Outlines = bookmark;
                         ps.Close();
                     }
