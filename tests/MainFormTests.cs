@@ -110,6 +110,11 @@ namespace PDFBookMarkPort.Tests
 			this.Box( "_TargetPdfBox" ).Text = " " + source;
 			this.Box( "_BookmarkBox" ).Text = this.WriteXml( "" );
 			this.Click( "_ImportBookmarkButton", null );
+			string folder = Environment.CurrentDirectory;
+			Environment.CurrentDirectory = this._Folder;
+			this.Box( "_TargetPdfBox" ).Text = "source.pdf";
+			this.Click( "_ImportBookmarkButton", null );
+			Environment.CurrentDirectory = folder;
 			this.Box( "_TargetPdfBox" ).Text = target;
 			this.Box( "_SourcePdfBox" ).Text = Path.Combine( this._Folder, "missing.pdf" );
 			this.Click( "_ImportBookmarkButton", null );
@@ -117,7 +122,7 @@ namespace PDFBookMarkPort.Tests
 			this.Box( "_BookmarkBox" ).Text = Path.Combine( this._Folder, "missing.xml" );
 			this.Click( "_ImportBookmarkButton", null );
 
-			Assert.Equal( new[] { "输入 PDF 文件和输出文件的文件名不能相同。", "输入文件不存在，请先指定输入文件。", "书签文件不存在，请先指定书签文件。" }, this._Messages );
+			Assert.Equal( new[] { "输入 PDF 文件和输出文件的文件名不能相同。", "输入 PDF 文件和输出文件的文件名不能相同。", "输入文件不存在，请先指定输入文件。", "书签文件不存在，请先指定书签文件。" }, this._Messages );
 			Assert.Equal( sourceSize, new FileInfo( source ).Length );
 			Assert.False( File.Exists( target ) );
 

@@ -295,7 +295,10 @@ namespace PDFBookMarkPort
 
         private void _ImportBookmarkButton_Click( object sender, EventArgs e )
         {
-            if( this._TargetPdfBox.Text.Trim() == this._SourcePdfBox.Text.Trim() )
+            if( this._TargetPdfBox.Text.Trim() == this._SourcePdfBox.Text.Trim()
+                || File.Exists( this._TargetPdfBox.Text ) && File.Exists( this._SourcePdfBox.Text )
+                    && String.Equals( Path.GetFullPath( this._TargetPdfBox.Text ), Path.GetFullPath( this._SourcePdfBox.Text ),
+                        Path.DirectorySeparatorChar == '\\' ? StringComparison.OrdinalIgnoreCase : StringComparison.Ordinal ) )
             {
                 MessageBox.Show( "输入 PDF 文件和输出文件的文件名不能相同。", this.Text );
                 return;
