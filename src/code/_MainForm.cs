@@ -272,8 +272,7 @@ namespace PDFBookMarkPort
             if( this._SaveBookmarkBox.ShowDialog() != DialogResult.OK )
                 return;
 
-            PdfReader pr		= new PdfReader( this._SourcePdfBox.Text );
-            IList<INullValueDictionary<string, object>> bookmark	= SimpleBookmark.GetBookmark( pr );
+            IList<INullValueDictionary<string, object>> bookmark = SimpleBookmark.GetBookmark( new PdfReader( this._SourcePdfBox.Text ) );
 
 			if( bookmark == null || bookmark.Count == 0 )
 			{
@@ -318,10 +317,9 @@ namespace PDFBookMarkPort
                 using( Stream stream = new FileStream( this._TargetPdfBox.Text, FileMode.Create ) )
                 {
                     PdfStamper ps = new PdfStamper( new PdfReader( this._SourcePdfBox.Text ), stream );
-                    using( TextReader tr = new StreamReader( this._BookmarkBox.Text ) as TextReader )
+                    using( TextReader tr = new StreamReader( this._BookmarkBox.Text ) )
                     {
-                        IList<INullValueDictionary<string, object>> bookmark = SimpleBookmark.ImportFromXml( tr );
-                        ps.Outlines = bookmark;
+                        ps.Outlines = SimpleBookmark.ImportFromXml( tr );
                         ps.Close();
                     }
                 }
