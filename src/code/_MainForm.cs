@@ -418,9 +418,9 @@ namespace PDFBookMarkPort
 		{
 			if ( e.Data.GetDataPresent( DataFormats.FileDrop ) == true )
 			{
-				string[] pdfFiles = ( string[] ) e.Data.GetData( DataFormats.FileDrop );
+				string[] files = ( string[] ) e.Data.GetData( DataFormats.FileDrop );
 
-				string file = pdfFiles[0];
+				string file = files[0];
 
 				if ( file.EndsWith( fileExtension, StringComparison.InvariantCultureIgnoreCase ) == true )
 				{
