@@ -152,8 +152,8 @@ namespace PDFBookMarkPort
 			this._SourcePdfBox.Name = "_SourcePdfBox";
 			this._SourcePdfBox.Size = new System.Drawing.Size( 409, 21 );
 			this._SourcePdfBox.TabIndex = 5;
-			this._SourcePdfBox.DragDrop += new System.Windows.Forms.DragEventHandler( this._SourcePdfBox_DragDrop );
-			this._SourcePdfBox.DragEnter += new System.Windows.Forms.DragEventHandler( this._SourcePdfBox_DragEnter );
+			this._SourcePdfBox.DragDrop += new System.Windows.Forms.DragEventHandler( this._PdfBox_DragDrop );
+			this._SourcePdfBox.DragEnter += new System.Windows.Forms.DragEventHandler( this._PdfBox_DragEnter );
 			// 
 			// label1
 			// 
@@ -173,8 +173,8 @@ namespace PDFBookMarkPort
 			this._TargetPdfBox.Name = "_TargetPdfBox";
 			this._TargetPdfBox.Size = new System.Drawing.Size( 409, 21 );
 			this._TargetPdfBox.TabIndex = 5;
-			this._TargetPdfBox.DragDrop += new System.Windows.Forms.DragEventHandler( this._SourcePdfBox_DragDrop );
-			this._TargetPdfBox.DragEnter += new System.Windows.Forms.DragEventHandler( this._SourcePdfBox_DragEnter );
+			this._TargetPdfBox.DragDrop += new System.Windows.Forms.DragEventHandler( this._PdfBox_DragDrop );
+			this._TargetPdfBox.DragEnter += new System.Windows.Forms.DragEventHandler( this._PdfBox_DragEnter );
 			// 
 			// label2
 			// 
@@ -394,7 +394,7 @@ namespace PDFBookMarkPort
 
 		#region Drag-Drop
 		
-		private void _SourcePdfBox_DragEnter( object sender, DragEventArgs e )
+		private void _PdfBox_DragEnter( object sender, DragEventArgs e )
 		{
 			FeedbackDragFileOver( ".pdf", e );
 		}
@@ -409,7 +409,7 @@ namespace PDFBookMarkPort
 			}
 		}
 
-		private void _SourcePdfBox_DragDrop( object sender, DragEventArgs e )
+		private void _PdfBox_DragDrop( object sender, DragEventArgs e )
 		{
 			DropFileOver( ".pdf", sender, e );
 		}
